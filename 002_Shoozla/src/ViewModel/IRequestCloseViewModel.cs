@@ -1,0 +1,9 @@
+using System;
+
+namespace Shoozla.ViewModel
+{
+    public interface IRequestCloseViewModel
+    {
+        event EventHandler RequestClose;    
+    }
+}

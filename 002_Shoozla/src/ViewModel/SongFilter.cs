@@ -1,0 +1,9 @@
+namespace Shoozla.ViewModel
+{
+    public enum SongFilter
+    {
+        All,
+        Artwork,
+        Empty
+    }
+}

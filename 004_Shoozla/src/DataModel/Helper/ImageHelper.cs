@@ -1,0 +1,77 @@
+namespace Shoozla.DataModel.Helper
+{
+    using System;
+    using System.Drawing;
+    using System.Drawing.Imaging;
+    using System.IO;
+    using System.Security.Principal;
+    using System.Windows.Media.Imaging;
+
+    /// <summary>
+    /// Helper class for image manipulation
+    /// </summary>
+    public static class ImageHelper
+    {
+        /// <summary>
+        /// Converts an Image to BitmapImage
+        /// </summary>
+        /// <param name="im">The image.</param>
+        /// <returns>A BitmapImage</returns>
+        public static BitmapImage ImageToBitmapImage(Image im)
+        {
+            if (im == null)
+            {
+                return new BitmapImage();
+            }
+
+            try
+            {
+                using (var c2Custom_bmp = new Bitmap(im))
+                {
+                    using (var memStream = new MemoryStream())
+                    {
+                        c2Custom_bmp.Save(memStream, im.RawFormat);
+
+                        var bitmap = new BitmapImage();
+                        bitmap.BeginInit();
+                        bitmap.StreamSource = new MemoryStream(memStream.ToArray());
+                        bitmap.CreateOptions = BitmapCreateOptions.None;
+                        bitmap.CacheOption = BitmapCacheOption.Default;
+                        bitmap.EndInit();
+                        memStream.Close();
+
+                        return bitmap;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }            
+        }
+
+        /// <summary>
+        /// Gets the image encoder.
+        /// </summary>
+        /// <param name="format">The format.</param>
+        /// <returns>An instnace of ImageCodecInfo</returns>
+        private static ImageCodecInfo GetEncoder(ImageFormat format)
+        {
+            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageDecoders();
+
+            foreach (ImageCodecInfo codec in codecs)
+            {
+                if (codec.FormatID == format.Guid)
+                {
+                    return codec;
+                }
+            }
+
+            return null;
+        }
+        /// <summary>
+        /// Object for synchronizing access.
+        /// </summary>
+        private static object _o = new object();
+    }
+}
