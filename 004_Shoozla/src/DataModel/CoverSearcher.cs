@@ -555,7 +555,7 @@ namespace Shoozla.DataModel
                 var s = StringHelper.ConcatenateNames(mp3.Artist, mp3.AlbumName);
                 if (!this.AlbumUriCache.ContainsKey(s))
                 {
-                    this.AlbumUriCache.AddOrUpdate(s, null, (k, v) => { return null; });
+                    this.AlbumUriCache.AddOrUpdate(s, (Uri)null, (k, v) => { return null; });
                 }
             }
 
@@ -604,7 +604,7 @@ namespace Shoozla.DataModel
                     var s = StringHelper.ConcatenateNames(mp3.Artist, mp3.Title);
                     if (!this.SongUriCache.ContainsKey(s))
                     {
-                        this.SongUriCache.AddOrUpdate(s, null, (k, v) => { return null; });
+                        this.SongUriCache.AddOrUpdate(s, (Uri)null, (k, v) => { return null; });
                     }
                 }
             }
@@ -653,7 +653,7 @@ namespace Shoozla.DataModel
             {
                 if (!string.IsNullOrEmpty(mp3.Artist) && !this.ArtistUriCache.ContainsKey(mp3.Artist))
                 {
-                    this.ArtistUriCache.AddOrUpdate(mp3.Artist, null, (k, v) => { return null; });
+                    this.ArtistUriCache.AddOrUpdate(mp3.Artist, (Uri)null, (k, v) => { return null; });
                 }
             }
 

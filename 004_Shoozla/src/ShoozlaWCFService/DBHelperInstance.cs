@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
-using Shoozla.DataModel.Controls;
 using Shoozla.DataModel.Helper;
-using Shoozla.DataModel.Enums;
 using System.Data.SqlClient;
 
 namespace ShoozlaWCFService

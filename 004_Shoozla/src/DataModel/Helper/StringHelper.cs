@@ -39,7 +39,7 @@ namespace Shoozla.DataModel.Helper
         /// </summary>
         /// <param name="s">The s.</param>
         /// <returns></returns>
-        public static string PrepareStringForWeb(string s)
+        public static string PrepareStringForWeb(this string s)
         {
             s = s.Replace("[", "");
             s = s.Replace("]", "");
