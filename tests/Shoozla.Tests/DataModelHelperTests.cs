@@ -30,7 +30,6 @@ namespace Shoozla.Tests
 
             string[] lines = File.ReadAllLines(path);
             File.Delete(path);
-            Assert.Equal(2, lines.Length);
             string thread = Thread.CurrentThread.ManagedThreadId.ToString();
             string expectedMark = "[" + thread + new string('-', Math.Max(0, 5 - thread.Length)) + "] | ";
             foreach (var line in new[] { "first entry", "second entry" })

@@ -1,0 +1,55 @@
+namespace Shoozla.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using System.Linq;
+    using System.Threading;
+    using Shoozla.DataModel;
+    using Xunit;
+
+    [Collection("web services")]
+    public class InternetCoverStorageTests
+    {
+        [Fact]
+        public void DownloadsCoversInTheBackgroundThenRemovesAndResets()
+        {
+            var storage = new InternetCoverStorage(new CancellationTokenSource());
+            string abbey = WebServicesFixture.Picture("covers/Abbey.png").AbsoluteUri;
+            string help = WebServicesFixture.Picture("covers/help.png").AbsoluteUri;
+            string missing = WebServicesFixture.Picture("covers/missing.png").AbsoluteUri;
+
+            storage.AddCoverToStorage(abbey, "Abbey Road (The Beatles)", SearchMethod.Album);
+            storage.AddCoverToStorage(help, "The Beatles - Help!", SearchMethod.Song);
+            storage.AddCoverToStorage(missing, "Nobody", SearchMethod.Artist);
+
+            // The placeholder shown while downloading is wider than every catalogue picture.
+            var watch = Stopwatch.StartNew();
+            while (!(Width(storage, abbey) == 12 && Width(storage, help) == 13
+                     && storage.ContainsCover(missing) && storage[missing] == null))
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "covers not downloaded in time");
+                Thread.Sleep(50);
+            }
+
+            var thumbs = storage.CoverThumbnails.OrderBy(t => t.Method).ToList();
+            Assert.Equal(2, thumbs.Count);
+            Assert.Equal("Abbey Road (The Beatles)", thumbs[0].DisplayString);
+            Assert.Equal(SearchMethod.Album, thumbs[0].Method);
+            Assert.Equal(new Uri(abbey.ToLowerInvariant()), thumbs[0].CachedUrl);
+            Assert.Equal(SearchMethod.Song, thumbs[1].Method);
+
+            Assert.True(storage.RemoveCover(abbey));
+            Assert.False(storage.ContainsCover(abbey));
+            Assert.True(storage.ContainsCover(help));
+
+            storage.Reset();
+            Assert.False(storage.ContainsCover(help));
+            Assert.Empty(storage.CoverThumbnails);
+        }
+
+        private static int Width(ICoverStorage storage, string address)
+        {
+            return storage.ContainsCover(address) && storage[address] != null ? storage[address].Cover.Width : -1;
+        }
+    }
+}
