@@ -31,7 +31,7 @@ namespace Shoozla {
 
     public static CancellationTokenSource MainCancellationTokenSource;
 
-    public static Helper.ThreadingFactorEnum ThreadingFactor = Helper.ThreadingFactorEnum.Medium;
+    public static DataModel.Helper.ThreadingFactorEnum ThreadingFactor = DataModel.Helper.ThreadingFactorEnum.Medium;
 
     public static ObservableCollection<Mp3File> Songs {
       get { return _totalSongs; }

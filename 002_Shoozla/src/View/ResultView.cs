@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.DataVisualization.Charting;
@@ -21,6 +22,42 @@ namespace Shoozla.View
             DataContext = model;
             model.RequestClose += (s, e) => { Close(); };
             CreateCharts();
+        }
+
+        /// <summary>
+        /// Fills the charts from the statistics of the last search: splittedChart the covers found
+        /// by album, song and artist, summaryChart the matched against the not matched files.
+        /// </summary>
+        private void CreateCharts()
+        {
+            StatisticsLogger stats = App.StatisticLogger;
+
+            splittedChart.Title = "Covers found";
+            splittedChart.Series.Add(new PieSeries
+            {
+                ItemsSource = new[]
+                {
+                    new KeyValuePair<string, int>("Album", stats.AlbumFound),
+                    new KeyValuePair<string, int>("Song", stats.SongFound),
+                    new KeyValuePair<string, int>("Artist", stats.ArtistFound)
+                },
+                IndependentValuePath = "Key",
+                DependentValuePath = "Value"
+            });
+
+            chartTitle.Text = stats.SuccessPercentuage + "% of " + stats.TotalSearchedFiles + " files matched";
+
+            summaryChart.Title = "Files";
+            summaryChart.Series.Add(new PieSeries
+            {
+                ItemsSource = new[]
+                {
+                    new KeyValuePair<string, int>("Matched", stats.FileMatched),
+                    new KeyValuePair<string, int>("Not matched", stats.TotalSearchedFiles - stats.FileMatched)
+                },
+                IndependentValuePath = "Key",
+                DependentValuePath = "Value"
+            });
         }
 
         private void album_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
+using Shoozla.Helpers;
 
 namespace Shoozla.ViewModel
 {

@@ -88,6 +88,22 @@ namespace Shoozla.ViewModel
             }
         }        
 
+        RelayCommand _CmdSearchTags;
+        public RelayCommand CmdSearchTags
+        {
+            get
+            {
+                if (_CmdSearchTags == null)
+                {
+                    _CmdSearchTags = new RelayCommand(param => { DoCmdSearchTags(); }, param =>
+                        {
+                            return CanExecuteSearch();
+                        });
+                }
+                return _CmdSearchTags;
+            }
+        }
+
         RelayCommand _CmdOpenFolder;
         public RelayCommand CmdOpenFolder
         {
@@ -208,6 +224,18 @@ namespace Shoozla.ViewModel
             {
                 MahApps.Metro.Controls.MetroMessageBox.MetroShow(string.Empty, "Could not connect to the online database", true, App.MainView, MahApps.Metro.Controls.MessageIcon.Error, false);
             }
+        }
+
+        private void DoCmdSearchTags()
+        {
+            AppModel.LogEntry("Identifying tags with " + AppModel.TagsSearcher.AddInName);
+
+            AppModel.TagsSearcher.Songs = AppModel.SelectedSongs.ToList();
+
+            AppModel.ProgressOperationQueue.Add(AppModel.TagsSearcher);
+
+            // run the queued operations
+            AppModel.StartProgressBarInternal(AppModel.ProgressOperationQueue.ToList());
         }
 
         private void DoCmdOpenFLog()

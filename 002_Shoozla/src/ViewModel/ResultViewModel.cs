@@ -72,7 +72,7 @@ namespace Shoozla.ViewModel
             var albumThumbs = new List<CoverThumb>();
             var songThumbs = new List<CoverThumb>();
             var artistThumbs = new List<CoverThumb>();
-            // A thumbnail whose Method is not Album, Artist or Title goes into the album group.
+            // A thumbnail whose Method is not Album, Artist or Song goes into the album group.
             foreach (var thumb in thumbs)
             {
                 switch (thumb.Method)
@@ -83,7 +83,7 @@ namespace Shoozla.ViewModel
                     case SearchMethod.Artist:
                         artistThumbs.Add(thumb);
                         break;
-                    case SearchMethod.Title:
+                    case SearchMethod.Song:
                         songThumbs.Add(thumb);
                         break;
                     default:
