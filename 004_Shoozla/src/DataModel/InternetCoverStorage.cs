@@ -101,9 +101,15 @@ namespace Shoozla.DataModel
             try
             {
                 WebRequest request = WebRequest.Create(uri);
-                WebResponse response = request.GetResponse();
-                Stream responseStream = response.GetResponseStream();
-                Image c2Custom_bmp = System.Drawing.Image.FromStream(responseStream);
+                Image c2Custom_bmp;
+                // The response is closed once read, or it keeps its connection and a third
+                // download from the same host waits for one; the image keeps its own copy.
+                using (WebResponse response = request.GetResponse())
+                {
+                    var imageData = new MemoryStream();
+                    response.GetResponseStream().CopyTo(imageData);
+                    c2Custom_bmp = System.Drawing.Image.FromStream(imageData);
+                }
                 Trace.WriteLine("[IMAGE] Download Image: " + uri);
 
                 if (ImageDownloaded != null)
