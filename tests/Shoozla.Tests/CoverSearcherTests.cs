@@ -61,6 +61,18 @@ namespace Shoozla.Tests
             Assert.Equal("Album Song Artist", this.Found);
         }
 
+        [Fact]
+        public void SearchRefusesACancelledTokenAndAnEmptySongList()
+        {
+            CoverSearcher searcher = this.Create(typeof(PLAYMESearcher));
+            var cancelled = new CancellationTokenSource();
+            cancelled.Cancel();
+
+            Assert.Throws<Exception>(() => searcher.CancelTokenSource = cancelled);
+            Assert.False(searcher.CancelTokenSource.IsCancellationRequested);
+            Assert.Throws<ArgumentNullException>(() => searcher.Start());
+        }
+
         /// <summary>The methods of the covers found so far, in order.</summary>
         private string Found
         {

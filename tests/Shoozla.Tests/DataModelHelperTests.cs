@@ -42,6 +42,14 @@ namespace Shoozla.Tests
         }
 
         [Fact]
+        public void SearchKeysSplitBackIntoTheirNamesAndWebStringsDropUnsafeCharacters()
+        {
+            string key = StringHelper.ConcatenateNames("The Beatles", "Abbey Road");
+            Assert.Equal(new[] { "The Beatles", "Abbey Road" }, StringHelper.GetSeparatedNames(key));
+            Assert.Equal("Help (Live) and more", @"[Help] {(Live)} \and| ^more`".PrepareStringForWeb());
+        }
+
+        [Fact]
         public void StatisticsLoggerPercentagesAreWholePercentOfMatchedFiles()
         {
             var stats = new StatisticsLogger();

@@ -31,6 +31,14 @@ namespace Shoozla.Tests
                 Thread.Sleep(50);
             }
 
+            // An address already stored is not downloaded again: its picture is handed on at once.
+            var handedOn = new System.Collections.Concurrent.BlockingCollection<System.Drawing.Image>();
+            storage.ImageDownloaded += handedOn.Add;
+            storage.AddCoverToStorage(abbey.ToUpperInvariant(), "again", SearchMethod.Artist);
+            System.Drawing.Image cached;
+            Assert.True(handedOn.TryTake(out cached, TimeSpan.FromSeconds(10)));
+            Assert.Same(storage[abbey].Cover, cached);
+
             var thumbs = storage.CoverThumbnails.OrderBy(t => t.Method).ToList();
             Assert.Equal(2, thumbs.Count);
             Assert.Equal("Abbey Road (The Beatles)", thumbs[0].DisplayString);
