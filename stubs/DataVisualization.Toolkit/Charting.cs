@@ -48,11 +48,6 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
             foreach (PieSeries series in this.Series)
             {
-                if (series.Title != null)
-                {
-                    lines.Children.Add(new TextBlock { Text = series.Title.ToString() });
-                }
-
                 foreach (object point in series.ItemsSource ?? new object[0])
                 {
                     lines.Children.Add(new TextBlock
@@ -80,8 +75,6 @@ namespace System.Windows.Controls.DataVisualization.Charting
     /// <summary>A pie series: its points are the ItemsSource items, read through the two paths.</summary>
     public class PieSeries
     {
-        public object Title { get; set; }
-
         public IEnumerable ItemsSource { get; set; }
 
         public string IndependentValuePath { get; set; }

@@ -65,7 +65,6 @@ namespace IdSharp.Tagging.ID3v2
     /// <summary>Kinds of attached picture; the code stands for the ID3v2 APIC picture type.</summary>
     public enum PictureType
     {
-        Other = 0,
         CoverFront = 3
     }
 

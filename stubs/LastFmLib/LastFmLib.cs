@@ -274,6 +274,20 @@ namespace LastFmLib.API20.Base
             }
         }
     }
+
+    /// <summary>A getInfo request: its result is the pictures of the one item the reply holds.</summary>
+    public abstract class InfoRequest : Request<ImageSet>
+    {
+        protected InfoRequest(string method)
+            : base(method, false)
+        {
+        }
+
+        protected override ImageSet ReadResult(XElement reply)
+        {
+            return ImageSet.Read<ImageSet>(reply.Elements().First());
+        }
+    }
 }
 
 namespace LastFmLib.API20.Auth
@@ -313,45 +327,31 @@ namespace LastFmLib.API20.Auth
 
 namespace LastFmLib.API20.Album
 {
-    using System.Xml.Linq;
     using LastFmLib.API20.Base;
-    using LastFmLib.API20.Types;
 
     /// <summary>album.getInfo: the pictures of an artist's album.</summary>
-    public class AlbumGetInfo : Request<ImageSet>
+    public class AlbumGetInfo : InfoRequest
     {
         public AlbumGetInfo(string artist, string album)
-            : base("album.getInfo", false)
+            : base("album.getInfo")
         {
             this.Parameters["artist"] = artist;
             this.Parameters["album"] = album;
-        }
-
-        protected override ImageSet ReadResult(XElement reply)
-        {
-            return ImageSet.Read<ImageSet>(reply.Element("album"));
         }
     }
 }
 
 namespace LastFmLib.API20.Artist
 {
-    using System.Xml.Linq;
     using LastFmLib.API20.Base;
-    using LastFmLib.API20.Types;
 
     /// <summary>artist.getInfo: the pictures of an artist.</summary>
-    public class ArtistGetInfo : Request<ImageSet>
+    public class ArtistGetInfo : InfoRequest
     {
         public ArtistGetInfo(string artist)
-            : base("artist.getInfo", false)
+            : base("artist.getInfo")
         {
             this.Parameters["artist"] = artist;
-        }
-
-        protected override ImageSet ReadResult(XElement reply)
-        {
-            return ImageSet.Read<ImageSet>(reply.Element("artist"));
         }
     }
 }

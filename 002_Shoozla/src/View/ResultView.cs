@@ -33,31 +33,22 @@ namespace Shoozla.View
             StatisticsLogger stats = App.StatisticLogger;
 
             splittedChart.Title = "Covers found";
-            splittedChart.Series.Add(new PieSeries
-            {
-                ItemsSource = new[]
-                {
-                    new KeyValuePair<string, int>("Album", stats.AlbumFound),
-                    new KeyValuePair<string, int>("Song", stats.SongFound),
-                    new KeyValuePair<string, int>("Artist", stats.ArtistFound)
-                },
-                IndependentValuePath = "Key",
-                DependentValuePath = "Value"
-            });
+            splittedChart.Series.Add(Pie(
+                new KeyValuePair<string, int>("Album", stats.AlbumFound),
+                new KeyValuePair<string, int>("Song", stats.SongFound),
+                new KeyValuePair<string, int>("Artist", stats.ArtistFound)));
 
             chartTitle.Text = stats.SuccessPercentuage + "% of " + stats.TotalSearchedFiles + " files matched";
 
             summaryChart.Title = "Files";
-            summaryChart.Series.Add(new PieSeries
-            {
-                ItemsSource = new[]
-                {
-                    new KeyValuePair<string, int>("Matched", stats.FileMatched),
-                    new KeyValuePair<string, int>("Not matched", stats.TotalSearchedFiles - stats.FileMatched)
-                },
-                IndependentValuePath = "Key",
-                DependentValuePath = "Value"
-            });
+            summaryChart.Series.Add(Pie(
+                new KeyValuePair<string, int>("Matched", stats.FileMatched),
+                new KeyValuePair<string, int>("Not matched", stats.TotalSearchedFiles - stats.FileMatched)));
+        }
+
+        private static PieSeries Pie(params KeyValuePair<string, int>[] points)
+        {
+            return new PieSeries { ItemsSource = points, IndependentValuePath = "Key", DependentValuePath = "Value" };
         }
 
         private void album_SelectionChanged(object sender, SelectionChangedEventArgs e)
