@@ -1,7 +1,8 @@
 /*
  * Stand-in for the IdSharp tagging library, which no package registry serves. It holds only what
  * IDSharpProcessor calls: the ID3v1 and ID3v2 tags of an mp3 file with their text fields and
- * attached pictures. The real reading and writing is handed on to the TagLibSharp package.
+ * attached pictures. The real reading and writing is handed on to the TagLibSharp package; files are
+ * opened with ReadStyle.None, which reads the tags only, so a tag with no audio after it still reads.
  */
 namespace IdSharp.Tagging.ID3v1
 {
@@ -24,7 +25,7 @@ namespace IdSharp.Tagging.ID3v1
     {
         public ID3v1Tag(string path)
         {
-            using (TagLib.File file = TagLib.File.Create(path))
+            using (TagLib.File file = TagLib.File.Create(path, TagLib.ReadStyle.None))
             {
                 var tag = (TagLib.Id3v1.Tag)file.GetTag(TagLib.TagTypes.Id3v1, false);
                 if (tag != null)
@@ -47,7 +48,7 @@ namespace IdSharp.Tagging.ID3v1
 
         public static bool DoesTagExist(string path)
         {
-            using (TagLib.File file = TagLib.File.Create(path))
+            using (TagLib.File file = TagLib.File.Create(path, TagLib.ReadStyle.None))
             {
                 return (file.TagTypesOnDisk & TagLib.TagTypes.Id3v1) != 0;
             }
@@ -58,8 +59,6 @@ namespace IdSharp.Tagging.ID3v1
 namespace IdSharp.Tagging.ID3v2
 {
     using System.Collections.Generic;
-    using System.Drawing.Imaging;
-    using System.IO;
     using IdSharp.Tagging.ID3v2.Frames;
 
     /// <summary>Kinds of attached picture; the code stands for the ID3v2 APIC picture type.</summary>
@@ -112,7 +111,7 @@ namespace IdSharp.Tagging.ID3v2
         public ID3v2Tag(string path)
             : this()
         {
-            using (TagLib.File file = TagLib.File.Create(path))
+            using (TagLib.File file = TagLib.File.Create(path, TagLib.ReadStyle.None))
             {
                 var tag = (TagLib.Id3v2.Tag)file.GetTag(TagLib.TagTypes.Id3v2, false);
                 if (tag == null)
@@ -120,17 +119,14 @@ namespace IdSharp.Tagging.ID3v2
                     return;
                 }
 
-                this.Artist = tag.FirstPerformer;
+                this.Artist = JoinValues(tag.Performers);
                 this.Title = tag.Title;
                 this.Album = tag.Album;
-                this.Genre = tag.FirstGenre;
+                this.Genre = JoinValues(tag.Genres);
                 this.Year = tag.GetTextAsString(RecordingTime);
                 foreach (TagLib.IPicture stored in tag.Pictures)
                 {
-                    var picture = new AttachedPicture();
-                    picture.PictureType = (PictureType)(int)stored.Type;
-                    picture.Picture = System.Drawing.Image.FromStream(new MemoryStream(stored.Data.Data));
-                    this.PictureList.Add(picture);
+                    this.PictureList.Add(new AttachedPicture(stored));
                 }
             }
         }
@@ -147,9 +143,15 @@ namespace IdSharp.Tagging.ID3v2
 
         public AttachedPictureList PictureList { get; private set; }
 
+        /// <summary>Every value of a text frame as one text, as an ID3v2.3 frame shows them ("AC/DC").</summary>
+        private static string JoinValues(string[] values)
+        {
+            return values.Length == 0 ? null : string.Join("/", values);
+        }
+
         public static bool DoesTagExist(string path)
         {
-            using (TagLib.File file = TagLib.File.Create(path))
+            using (TagLib.File file = TagLib.File.Create(path, TagLib.ReadStyle.None))
             {
                 return (file.TagTypesOnDisk & TagLib.TagTypes.Id3v2) != 0;
             }
@@ -158,7 +160,7 @@ namespace IdSharp.Tagging.ID3v2
         /// <summary>Writes the fields and pictures into the ID3v2 tag of the file at path.</summary>
         public void Save(string path)
         {
-            using (TagLib.File file = TagLib.File.Create(path))
+            using (TagLib.File file = TagLib.File.Create(path, TagLib.ReadStyle.None))
             {
                 var tag = (TagLib.Id3v2.Tag)file.GetTag(TagLib.TagTypes.Id3v2, true);
                 tag.Performers = string.IsNullOrEmpty(this.Artist) ? new string[0] : new[] { this.Artist };
@@ -168,24 +170,22 @@ namespace IdSharp.Tagging.ID3v2
                 tag.SetTextFrame(RecordingTime, string.IsNullOrEmpty(this.Year) ? new string[0] : new[] { this.Year });
 
                 var pictures = new List<TagLib.IPicture>();
-                foreach (IAttachedPicture attached in this.PictureList)
+                foreach (AttachedPicture attached in this.PictureList)
                 {
-                    if (attached.Picture == null)
+                    if (attached.Stored != null)
                     {
-                        continue;
-                    }
-
-                    using (var stream = new MemoryStream())
-                    {
-                        attached.Picture.Save(stream, ImageFormat.Png);
-                        var picture = new TagLib.Picture(new TagLib.ByteVector(stream.ToArray()));
-                        picture.MimeType = "image/png";
-                        picture.Type = (TagLib.PictureType)(int)attached.PictureType;
-                        pictures.Add(picture);
+                        attached.Stored.Type = (TagLib.PictureType)(int)attached.PictureType;
+                        pictures.Add(attached.Stored);
                     }
                 }
 
                 tag.Pictures = pictures.ToArray();
+                if ((file.TagTypesOnDisk & TagLib.TagTypes.Id3v1) == 0)
+                {
+                    // TagLibSharp makes an ID3v1 tag for every mp3 file it opens; only one found on disk is written back.
+                    file.RemoveTags(TagLib.TagTypes.Id3v1);
+                }
+
                 file.Save();
             }
         }
@@ -202,9 +202,54 @@ namespace IdSharp.Tagging.ID3v2.Frames
         PictureType PictureType { get; set; }
     }
 
+    /// <summary>
+    /// A picture as the tag stores it: one read from a file is written back byte for byte, and is decoded
+    /// only when Picture is read; one that the caller sets is encoded as PNG at once.
+    /// </summary>
     internal class AttachedPicture : IAttachedPicture
     {
-        public System.Drawing.Image Picture { get; set; }
+        private System.Drawing.Image picture;
+
+        public AttachedPicture()
+        {
+        }
+
+        public AttachedPicture(TagLib.IPicture stored)
+        {
+            this.Stored = new TagLib.Picture(stored);
+            this.PictureType = (PictureType)(int)stored.Type;
+        }
+
+        /// <summary>Gets the picture's data, MIME type and description as they are written; null while no picture is set.</summary>
+        public TagLib.Picture Stored { get; private set; }
+
+        public System.Drawing.Image Picture
+        {
+            get
+            {
+                if (this.picture == null && this.Stored != null)
+                {
+                    this.picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(this.Stored.Data.Data));
+                }
+
+                return this.picture;
+            }
+
+            set
+            {
+                this.picture = value;
+                this.Stored = null;
+                if (value != null)
+                {
+                    using (var stream = new System.IO.MemoryStream())
+                    {
+                        value.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                        this.Stored = new TagLib.Picture(new TagLib.ByteVector(stream.ToArray()));
+                        this.Stored.MimeType = "image/png";
+                    }
+                }
+            }
+        }
 
         public PictureType PictureType { get; set; }
     }
