@@ -180,7 +180,10 @@ namespace Shoozla.ViewModel
                     return;
                 }
 
-                CheckUntil(tvi, false);
+                foreach (var innerDirectory in this.CheckUntil(tvi, false))
+                {
+                    InternalSelectedFolders.Remove(innerDirectory.FullName);
+                }
             }
             catch (NullReferenceException)
             { }

@@ -334,7 +334,7 @@ namespace Shoozla.ViewModel
             }
             foreach (var thumb in removeItems)
             {
-                Covers.RemoveCover(thumb.CachedUrl.ToString().ToLowerInvariant());
+                Covers.RemoveCover(thumb.CachedUrl.AbsoluteUri.ToLowerInvariant());
             }
         }
 
@@ -376,7 +376,7 @@ namespace Shoozla.ViewModel
         {
             if (selectedCover != null)
             {
-                var thumbObject = AppModel.CoverImageCache[selectedCover.CachedUrl.ToString().ToLowerInvariant()];
+                var thumbObject = AppModel.CoverImageCache[selectedCover.CachedUrl.AbsoluteUri.ToLowerInvariant()];
                 this.CurrentCover = ImageHelper.ImageToBitmapImage(thumbObject.Cover);
             }
         }

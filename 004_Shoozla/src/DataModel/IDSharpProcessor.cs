@@ -62,7 +62,6 @@ namespace Shoozla.DataModel
             {
                 Trace.WriteLine("[ERROR] ReadID3Tag: Exception: " + exc.Message);
                 eltToReturn = null;
-                throw exc;
             }
             finally
             {
