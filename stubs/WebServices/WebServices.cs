@@ -1,20 +1,25 @@
 /*
- * Stand-in for the gone web services the cover searchers and the cover cache reach: the PLAY.ME
- * API (api.playme.com), the Last.fm 2.0 API (ws.audioscrobbler.com) and the hosts of the cover
- * pictures. It is a small HTTP server that listens on 127.0.0.1 only; a test starts it in its own
- * process and sets it as WebRequest.DefaultWebProxy, so the code keeps the host names it names,
- * and requests are routed by their Host header. It answers from a catalogue its caller fills
- * (artists with a code, their albums and tracks, each with a cover picture address) by searching
- * it for the query it receives. Cover pictures are the files beside the catalogue file: any other
- * host gets the file stored under the address's path, matched without regard to case, or 404.
+ * Stand-in for the gone web services the program reaches: the PLAY.ME API (api.playme.com), the
+ * Last.fm 2.0 API (ws.audioscrobbler.com), the Echonest track API (developer.echonest.com), the
+ * usage-statistics service (tempuri.org, SOAP 1.1) and the hosts of the cover pictures. It is a
+ * small HTTP server that listens on 127.0.0.1 only; a test starts it in its own process and sets
+ * it as WebRequest.DefaultWebProxy, so the code keeps the host names it names, and requests are
+ * routed by their Host header. It answers from a catalogue its caller fills (artists with a code,
+ * their albums and tracks, each with a cover picture address) by searching it for the query it
+ * receives. Echonest identifies an uploaded sample as the track whose audio file begins with its
+ * bytes, and gives that track's album and the album's picture. The usage-statistics service
+ * writes each start it records as a line on standard output, and answers the catalogue's version
+ * and the address of its setup file. Cover pictures, audio and setup files are the files beside
+ * the catalogue file: any other host gets the file stored under the address's path, matched
+ * without regard to case, or 404.
  *
  * Usage: WebServices.exe catalogue.xml. It prints "listening on 127.0.0.1:PORT" and serves until
  * its standard input is closed.
  *
- * <catalogue>
+ * <catalogue version="2.7.1.0" setup="http://.../ShoozlaSetup.exe">
  *   <artist name="..." code="..." picture="http://...">
  *     <album name="..." picture="http://..."/>
- *     <track name="..." picture="http://..."/>
+ *     <track name="..." picture="http://..." album="..." audio="folder/file.mp3"/>
  *   </artist>
  * </catalogue>
  */
@@ -85,17 +90,16 @@ namespace WebServices
                 {
                     string[] head = ReadHead(stream);
                     string[] requestLine = head[0].Split(' ');
-                    string host = head.Skip(1)
-                        .Where(h => h.StartsWith("Host:", StringComparison.OrdinalIgnoreCase))
-                        .Select(h => h.Substring(5).Trim().Split(':')[0])
-                        .FirstOrDefault();
+                    string host = Header(head, "Host");
+                    host = host == null ? null : host.Split(':')[0];
                     Uri target = new Uri(requestLine[1], UriKind.RelativeOrAbsolute);
                     if (!target.IsAbsoluteUri)
                     {
                         target = new Uri("http://" + host + requestLine[1]);
                     }
 
-                    Route(host ?? target.Host, target).Send(stream);
+                    byte[] body = ReadBody(stream, head);
+                    Route(host ?? target.Host, target, body, Header(head, "SOAPAction")).Send(stream);
                 }
                 catch (Exception e)
                 {
@@ -121,7 +125,47 @@ namespace WebServices
             return head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         }
 
-        private static Reply Route(string host, Uri target)
+        private static string Header(string[] head, string name)
+        {
+            return head.Skip(1)
+                .Where(h => h.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase))
+                .Select(h => h.Substring(name.Length + 1).Trim())
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Reads the Content-Length bytes of a request's body; a client that sent
+        /// "Expect: 100-continue" is first told to go on.
+        /// </summary>
+        private static byte[] ReadBody(Stream stream, string[] head)
+        {
+            int length;
+            if (!int.TryParse(Header(head, "Content-Length"), out length) || length <= 0)
+            {
+                return new byte[0];
+            }
+
+            if (string.Equals(Header(head, "Expect"), "100-continue", StringComparison.OrdinalIgnoreCase))
+            {
+                byte[] goOn = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                stream.Write(goOn, 0, goOn.Length);
+                stream.Flush();
+            }
+
+            var body = new byte[length];
+            for (int read = 0, n; read < length; read += n)
+            {
+                n = stream.Read(body, read, length - read);
+                if (n <= 0)
+                {
+                    throw new EndOfStreamException("body ends after " + read + " of " + length + " bytes");
+                }
+            }
+
+            return body;
+        }
+
+        private static Reply Route(string host, Uri target, byte[] body, string soapAction)
         {
             NameValueCollection query = HttpUtility.ParseQueryString(target.Query);
             switch (host.ToLowerInvariant())
@@ -130,6 +174,10 @@ namespace WebServices
                     return PlayMe(target.AbsolutePath.Trim('/').ToLowerInvariant(), query);
                 case "ws.audioscrobbler.com":
                     return LastFm((query["method"] ?? string.Empty).ToLowerInvariant(), query);
+                case "developer.echonest.com":
+                    return Echonest(target.AbsolutePath.Trim('/').ToLowerInvariant(), query, body);
+                case "tempuri.org":
+                    return UsageStatistics((soapAction ?? string.Empty).Trim('"'), body);
                 default:
                     return Picture(Uri.UnescapeDataString(target.AbsolutePath));
             }
@@ -271,6 +319,120 @@ namespace WebServices
 
         #endregion
 
+        #region Echonest
+
+        private static Reply Echonest(string method, NameValueCollection query, byte[] sample)
+        {
+            XElement track;
+            switch (method)
+            {
+                case "api/v4/track/upload":
+                    track = Tracks().FirstOrDefault(t => BeginsWith(t, sample));
+                    return EchonestReply(track == null ? null : new XElement(
+                        "track",
+                        new XElement("id", TrackId(track)),
+                        new XElement("artist", Name(track.Parent)),
+                        new XElement("title", Name(track)),
+                        new XElement("release", (string)track.Attribute("album"))));
+                case "api/v4/track/profile":
+                    track = Tracks().FirstOrDefault(t => TrackId(t) == query["id"]);
+                    if (track == null)
+                    {
+                        return EchonestReply(null);
+                    }
+
+                    string image = track.Parent.Elements("album")
+                        .Where(a => Same(a, (string)track.Attribute("album")))
+                        .Select(Address).FirstOrDefault();
+                    return EchonestReply(new XElement(
+                        "track",
+                        new XElement("id", TrackId(track)),
+                        image == null ? null : new XElement("release_image", image)));
+                default:
+                    return Reply.Text(404, "text/plain", "unknown method " + method);
+            }
+        }
+
+        private static Reply EchonestReply(XElement track)
+        {
+            return Reply.Xml(200, new XElement(
+                "response",
+                new XElement("status", new XElement("code", 0), new XElement("message", "Success")),
+                track));
+        }
+
+        private static IEnumerable<XElement> Tracks()
+        {
+            return Artists().Elements("track");
+        }
+
+        private static string TrackId(XElement track)
+        {
+            return "TR" + Tracks().TakeWhile(t => t != track).Count();
+        }
+
+        private static bool BeginsWith(XElement track, byte[] sample)
+        {
+            string audio = (string)track.Attribute("audio");
+            if (audio == null || sample.Length == 0)
+            {
+                return false;
+            }
+
+            byte[] file = File.ReadAllBytes(Path.Combine(pictureFolder, audio.Replace('/', Path.DirectorySeparatorChar)));
+            return file.Length >= sample.Length && file.Take(sample.Length).SequenceEqual(sample);
+        }
+
+        #endregion
+
+        #region Usage statistics
+
+        private const string Contract = "http://tempuri.org/IUsageStatistics/";
+
+        private static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
+
+        private static readonly XNamespace Tempuri = "http://tempuri.org/";
+
+        private static Reply UsageStatistics(string action, byte[] request)
+        {
+            string operation = action.StartsWith(Contract, StringComparison.Ordinal) ? action.Substring(Contract.Length) : action;
+            string result;
+            switch (operation)
+            {
+                case "SoftwareStarted":
+                    string usageMethod = (string)XDocument.Parse(Encoding.UTF8.GetString(request))
+                        .Descendants(Tempuri + "usageMethod").FirstOrDefault();
+                    Console.WriteLine("software started: " + usageMethod);
+                    result = null;
+                    break;
+                case "GetLastVersion":
+                    result = (string)catalogue.Attribute("version");
+                    break;
+                case "GetLastVersionURI":
+                    result = (string)catalogue.Attribute("setup");
+                    break;
+                default:
+                    return Reply.Xml(500, SoapEnvelope(new XElement(
+                        Soap + "Fault",
+                        new XElement("faultcode", "s:Client"),
+                        new XElement("faultstring", "unknown action " + action))));
+            }
+
+            return Reply.Xml(200, SoapEnvelope(new XElement(
+                Tempuri + (operation + "Response"),
+                result == null ? null : new XElement(Tempuri + (operation + "Result"), result))));
+        }
+
+        private static XElement SoapEnvelope(XElement content)
+        {
+            return new XElement(
+                Soap + "Envelope",
+                new XAttribute(XNamespace.Xmlns + "s", Soap),
+                new XElement(Soap + "Body", content));
+        }
+
+        #endregion
+
         #region Pictures
 
         private static Reply Picture(string path)
@@ -348,8 +510,11 @@ namespace WebServices
             public void Send(Stream stream)
             {
                 string reason = this.status == 200 ? "OK" : this.status == 404 ? "Not Found" : "Error";
+
+                // Clients reach this server as their proxy, and some (Mono) read only
+                // Proxy-Connection to know that the connection can't be used again.
                 byte[] head = Encoding.ASCII.GetBytes(string.Format(
-                    "HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
+                    "HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n",
                     this.status,
                     reason,
                     this.contentType,
