@@ -1,11 +1,10 @@
 /*
  * Looks up cover image addresses for albums, songs and artists by building query URLs for the
  * catalogue service, loading each XML reply into an XPath document and scanning its nodes for a
- * name match. An album search first turns the artist name into a numeric code through an artist
- * search, stores it in _artistCode, and then lists that artist's albums; the song search sends
- * whatever code that field last held. Each lookup returns the first matching entry's image address
- * as an absolute Uri. It returns null when nothing matches or when any step throws, after writing
- * the error to Trace.
+ * name match. An album or song search first turns the artist name into a numeric code through an
+ * artist search, and then lists that artist's albums or searches that artist's tracks. Each lookup
+ * returns the first matching entry's image address as an absolute Uri. It returns null when nothing
+ * matches or when any step throws, after writing the error to Trace.
  */
 using Shoozla.DataModel.Helper;
 using System;
@@ -56,13 +55,6 @@ namespace Shoozla.DataModel
 			return global::Shoozla.DataModel.Properties.Resources.logo;
 		}
 
-		/// <summary>
-		/// Shared between searches: FindByAlbumNameInternal sets it, to -1 when no artist matched,
-		/// and FindBySongTitleInternal sends its current value, which is 0 before any album search
-		/// has run.
-		/// </summary>
-		private int _artistCode;
-
 		private static XPathDocument LoadDocument(string url)
 		{
 			XmlReaderSettings settings = new XmlReaderSettings();
@@ -86,9 +78,9 @@ namespace Shoozla.DataModel
 			{
 				// A result of -1 does not stop the search; the album request is still sent with
 				// that code.
-				_artistCode = FindArtistCode(artist);
+				int artistCode = FindArtistCode(artist);
 
-				string url = "http://api.playme.com/artist.getAlbums?artistCode=" + _artistCode + 
+				string url = "http://api.playme.com/artist.getAlbums?artistCode=" + artistCode + 
 					"&" + StringHelper.PrepareStringForWeb(albumName) + "&step=50&country=us&apikey=" + APPKEY;
 
 				XPathDocument doc = LoadDocument(url);
@@ -100,14 +92,11 @@ namespace Shoozla.DataModel
 					string res = iter.Current.SelectSingleNode("name").Value;
 					// Case-insensitive substring match: "Abbey Road" matches a reply name "Abbey
 					// Road (Remastered)". Albums are checked in reply order; the first match with
-					// a non-empty img_256 wins.
+					// a non-empty img_256 wins, and a match with no images/img_256 node is passed over.
 					if (res.ToLowerInvariant().Contains(albumName.ToLowerInvariant()))
 					{
-						// If a matched album has no images/img_256 node, reading Value throws. The
-						// catch below then ends the whole search with null instead of moving on to
-						// the next album.
 						XPathNavigator nav2 = iter.Current.SelectSingleNode("images/img_256");
-						string uri = nav2.Value;
+						string uri = nav2 == null ? null : nav2.Value;
 						if (!string.IsNullOrEmpty(uri))
 						{
 							return new Uri(uri, UriKind.Absolute);
@@ -128,7 +117,7 @@ namespace Shoozla.DataModel
 		{
 			try 
 			{
-				string url = "http://api.playme.com/track.searchByName?artistcode=" + _artistCode +
+				string url = "http://api.playme.com/track.searchByName?artistcode=" + FindArtistCode(artist) +
 					"&query=" + StringHelper.PrepareStringForWeb(title) + "&country=us&step=50&apikey=" + APPKEY;
 
 				XPathDocument doc = LoadDocument(url);
@@ -143,7 +132,7 @@ namespace Shoozla.DataModel
 					if (res.ToLowerInvariant().StartsWith(title.ToLowerInvariant()))
 					{
 						XPathNavigator nav2 = iter.Current.SelectSingleNode("images/img_256");
-						string uri = nav2.Value;
+						string uri = nav2 == null ? null : nav2.Value;
 						if (!string.IsNullOrEmpty(uri))
 						{
 							return new Uri(uri, UriKind.Absolute);
@@ -179,7 +168,7 @@ namespace Shoozla.DataModel
 					if (res.ToLowerInvariant() == artist.ToLowerInvariant())
 					{
 						XPathNavigator nav2 = iter.Current.SelectSingleNode("images/big");
-						string uri = nav2.Value;
+						string uri = nav2 == null ? null : nav2.Value;
 						if (!string.IsNullOrEmpty(uri))
 						{
 							return new Uri(uri, UriKind.Absolute);

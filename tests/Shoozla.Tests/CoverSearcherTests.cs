@@ -36,6 +36,10 @@ namespace Shoozla.Tests
             Assert.Null(searcher.FindByAlbumName("The Beatles", string.Empty));
             Assert.Equal(3, this.found.Count);
             Assert.Equal(3, searcher.Current);
+
+            // A song is searched among its own artist's tracks, whatever artist the last album search named.
+            Assert.Equal(WebServicesFixture.Picture("covers/live.png"), searcher.FindByAlbumName("Beatles Revival", "abbey road"));
+            Assert.Equal(Help, searcher.FindBySongTitle("The Beatles", "help"));
         }
 
         [Fact]
