@@ -74,7 +74,7 @@ namespace Shoozla
                 if (MultiThreadWorkerDone != null)
                     MultiThreadWorkerDone(null, null);
                 Trace.WriteLine("Tasks ended:" + watch.Elapsed);
-            }, _stopToken.Token, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
+            }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
         }
     }
 }

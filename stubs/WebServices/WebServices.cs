@@ -10,8 +10,8 @@
  * bytes, and gives that track's album and the album's picture. The usage-statistics service
  * writes each start it records as a line on standard output, and answers the catalogue's version
  * and the address of its setup file. Cover pictures, audio and setup files are the files beside
- * the catalogue file: any other host gets the file stored under the address's path, matched
- * without regard to case, or 404.
+ * the catalogue file: any other host gets the file stored under the address's path, matched with
+ * regard to case as web servers do, or 404.
  *
  * Usage: WebServices.exe catalogue.xml. It prints "listening on 127.0.0.1:PORT" and serves until
  * its standard input is closed.
@@ -442,7 +442,7 @@ namespace WebServices
                 .FirstOrDefault(f => string.Equals(
                     f.Substring(pictureFolder.Length).TrimStart(Path.DirectorySeparatorChar),
                     relative,
-                    StringComparison.OrdinalIgnoreCase));
+                    StringComparison.Ordinal));
             if (file == null || relative.Length == 0)
             {
                 return Reply.Text(404, "text/plain", "no picture at " + path);

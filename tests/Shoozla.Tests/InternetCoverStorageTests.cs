@@ -14,6 +14,7 @@ namespace Shoozla.Tests
         public void DownloadsCoversInTheBackgroundThenRemovesAndResets()
         {
             var storage = new InternetCoverStorage(new CancellationTokenSource());
+            // The picture server, as web servers do, tells covers/Abbey.png from covers/abbey.png.
             string abbey = WebServicesFixture.Picture("covers/Abbey.png").AbsoluteUri;
             string help = WebServicesFixture.Picture("covers/help.png").AbsoluteUri;
             string missing = WebServicesFixture.Picture("covers/missing.png").AbsoluteUri;

@@ -61,9 +61,11 @@ namespace Shoozla.Tests
         }
 
         [Fact]
-        public void NoBlockRunsAfterStopThreads()
+        public void NoBlockRunsAfterStopThreadsAndBothWorkersAreDone()
         {
             var list = new ListWorker<int>(new List<int> { 1, 2, 3 }, ThreadingFactorEnum.Maximum);
+            var listDone = new ManualResetEventSlim();
+            list.MultiThreadWorkerDone += (s, e) => listDone.Set();
             list.StopThreads();
             list.SplitAndRun(this.Take);
 
@@ -76,6 +78,7 @@ namespace Shoozla.Tests
             dictionary.SplitAndRun(this.Take);
 
             Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(listDone.Wait(TimeSpan.FromSeconds(10)));
             Thread.Sleep(100);
             Assert.Equal(0, this.blocks);
         }

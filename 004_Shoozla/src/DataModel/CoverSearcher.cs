@@ -129,6 +129,11 @@ namespace Shoozla.DataModel
 
         private List<Mp3File> _externalMp3List;
 
+        /// <summary>
+        /// 0 from Start until Completed is raised for that run, 1 otherwise; Completed is raised once a run.
+        /// </summary>
+        private int _completedRaised = 1;
+
         private ParallelOptions _parallelSettings;
 
         private StatisticsLogger _stats;
@@ -376,7 +381,11 @@ namespace Shoozla.DataModel
         /// </summary>
         protected void RaiseProgressMade()
         {
-            this.Current += 1;
+            lock (this)
+            {
+                this.Current += 1;
+            }
+
             if (this.ProgressChanged != null)
             {
                 foreach (var subscriber in this.ProgressChanged.GetInvocationList())
@@ -421,6 +430,12 @@ namespace Shoozla.DataModel
 
         private void RaiseSearchCompleted(int found)
         {
+            // only the first call after Start raises Completed: after CancelAsync the cancelled run comes here again
+            if (Interlocked.Exchange(ref this._completedRaised, 1) == 1)
+            {
+                return;
+            }
+
             this.Description = "Search for artwork completed";
             if (this.Completed != null)
             {
@@ -524,9 +539,18 @@ namespace Shoozla.DataModel
                 throw new Exception("Cancel Token already signaled");
             }
 
+            this._externalMp3List = this.Songs;
+            this._completedRaised = 0;
             try
             {
-                Task.Factory.StartNew(() => this.FindMultipleCovers(), TaskCreationOptions.LongRunning);
+                // an exception in the background search is logged and stops the search
+                Task.Factory.StartNew(() => this.FindMultipleCovers(), TaskCreationOptions.LongRunning).ContinueWith(
+                    t =>
+                    {
+                        Trace.WriteLine("[ERROR] CoverSearcher: " + t.Exception.GetBaseException().Message);
+                        this.StopSearch();
+                    },
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
             catch
             {

@@ -111,7 +111,10 @@ namespace Shoozla.DataModel
                                     }
                                 }
                                 // Increment our counter...
-                                this.Current += 1;
+                                lock (this)
+                                {
+                                    this.Current += 1;
+                                }
                                 // Fire progress event.
                                 foreach (var invoker in this.ProgressChanged.GetInvocationList())
                                 {

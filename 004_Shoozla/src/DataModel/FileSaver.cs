@@ -105,7 +105,10 @@ namespace Shoozla.DataModel
                                     song.Cover = null;
                                     song.Dirty = false;
                                     // Increment our counter...
-                                    this.Current += 1;
+                                    lock (this)
+                                    {
+                                        this.Current += 1;
+                                    }
                                     // Fire progress event.
                                     foreach (var invoker in this.ProgressChanged.GetInvocationList())
                                     {

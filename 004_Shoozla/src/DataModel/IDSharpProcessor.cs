@@ -95,9 +95,10 @@ namespace Shoozla.DataModel
                     tag.PictureList.Clear() ;                    
                     IAttachedPicture picture = tag.PictureList.AddNew();
                     using (MemoryStream m = new MemoryStream())
+                    using (Bitmap bitmap = new Bitmap(song.Cover))
                     {
-                        Bitmap bitmap = new Bitmap(song.Cover);
                         bitmap.Save(m, ImageFormat.Png);
+                        m.Position = 0;
                         picture.Picture = System.Drawing.Image.FromStream(m);
                         picture.PictureType = PictureType.CoverFront;
                     }

@@ -108,6 +108,7 @@ namespace Shoozla.DataModel
                 {
                     var imageData = new MemoryStream();
                     response.GetResponseStream().CopyTo(imageData);
+                    imageData.Position = 0;
                     c2Custom_bmp = System.Drawing.Image.FromStream(imageData);
                 }
                 Trace.WriteLine("[IMAGE] Download Image: " + uri);
@@ -164,8 +165,10 @@ namespace Shoozla.DataModel
                     { 
                         try
                         {
+                            // the key is lower case, the download takes the address as it is given
+                            string address = coverUri;
                             coverUri = coverUri.ToLowerInvariant();
-                            if (!this._covers.ContainsKey(coverUri))
+                            if (!this._covers.ContainsKey(coverUri) || this._covers[coverUri] == null)
                             {
                                 this._covers.GetOrAdd(coverUri, new InternalThumbObject(displayName, null, method));
 
@@ -173,11 +176,11 @@ namespace Shoozla.DataModel
                                     coverUri,
                                     (key) =>
                                     {
-                                        return this.DownloadImage(coverUri, displayName, method);
+                                        return this.DownloadImage(address, displayName, method);
                                     },
                                     (key, oldValue) =>
                                     {
-                                        return this.DownloadImage(key, displayName, method);
+                                        return this.DownloadImage(address, displayName, method);
                                     });
                             }
                             else

@@ -30,7 +30,7 @@ namespace Shoozla.DataModel
             if (obj is Mp3File)
             {
                 var file = (Mp3File)obj;
-                return file.FileName.FullName == this.FileName.FullName ? 0 : -1;
+                return string.Compare(this.FileName.FullName, file.FileName.FullName, StringComparison.Ordinal);
             }
 
             throw new ArgumentException("Not a Mp3File");

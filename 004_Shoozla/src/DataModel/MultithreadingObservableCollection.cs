@@ -103,7 +103,7 @@ namespace Shoozla.DataModel
             }
             else
             {
-                this.dispatcherUIThread.BeginInvoke(new InsertItemCallback(this.InsertItem), DispatcherPriority.Send, new object[] { index, item });
+                this.dispatcherUIThread.Invoke(DispatcherPriority.Send, new InsertItemCallback(this.InsertItem), index, new object[] { item });
             }
         }
 

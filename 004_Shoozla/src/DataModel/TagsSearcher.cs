@@ -42,6 +42,10 @@ namespace Shoozla.DataModel
         /// </summary>
         private List<Mp3File> _externalMp3List;
         /// <summary>
+        /// 0 from Start until Completed is raised for that run, 1 otherwise; Completed is raised once a run.
+        /// </summary>
+        private int _completedRaised = 1;
+        /// <summary>
         /// Shared by every Parallel.ForEach run; holds both the cancellation token and the degree
         /// of parallelism set for each run.
         /// </summary>
@@ -188,8 +192,8 @@ namespace Shoozla.DataModel
         }
 
         /// <summary>
-        /// Raises Completed with Current as the count; used after cancellation and when the task
-        /// cannot be started, as well as by CancelAsync.
+        /// Raises Completed with Current as the count; used after cancellation, after a failure and
+        /// when the task cannot be started, as well as by CancelAsync.
         /// </summary>
         public void StopSearch()
         {
@@ -199,15 +203,15 @@ namespace Shoozla.DataModel
 
         /// <summary>
         /// Completed handler that copies counts into the shared StatisticsLogger. Both counts come
-        /// from the same list reference, because FindMultipleTags sets _externalMp3List from Songs.
-        /// On the normal path it runs before the finally block there clears Songs.
+        /// from _externalMp3List, the list of the run, which stays set after the finally block in
+        /// FindMultipleTags clears Songs.
         /// </summary>
         private void FinalizeSearchOnCompleted(object sender, ProgressOperationEventArgs e)
         {
             int allFiles = this._externalMp3List.Count;
-            int withCover = this.Songs.Count(c => c.ImageUrl != null);
+            int withCover = this._externalMp3List.Count(c => c.ImageUrl != null);
             _stats.TotalSearchedFiles = allFiles;
-            _stats.SongFound = Songs.Count;
+            _stats.SongFound = withCover;
 
             Trace.WriteLine(string.Format("[INFO] Tag Search Terminated"));
         }
@@ -223,7 +227,10 @@ namespace Shoozla.DataModel
         /// </summary>
         protected void RaiseProgressMade()
         {
-            Current = Current + 1;
+            lock (this)
+            {
+                Current = Current + 1;
+            }
 
             if (_progressMade != null)
             {
@@ -281,10 +288,14 @@ namespace Shoozla.DataModel
 
         /// <summary>
         /// found is reported against Maximum; every caller passes Current, which counts all
-        /// processed songs, not only the matched ones.
+        /// processed songs, not only the matched ones. Only the first call after Start raises
+        /// Completed: after CancelAsync the cancelled run comes here again.
         /// </summary>
         private void RaiseSearchCompleted(int found)
         {
+            if (Interlocked.Exchange(ref _completedRaised, 1) == 1)
+                return;
+
             this.Description = "Search for tags completed";
 
             if (_progressCompleted != null)
@@ -314,19 +325,25 @@ namespace Shoozla.DataModel
             if (_parallelSettings.CancellationToken.IsCancellationRequested)
                 throw new Exception("Cancel Token already signaled");
 
+            this._externalMp3List = this.Songs;
+            _completedRaised = 0;
             try
             {
                 // LongRunning asks for a dedicated thread, because this task blocks for the whole
-                // Parallel.ForEach.
+                // Parallel.ForEach. An exception thrown later inside FindMultipleTags ends the
+                // task, and the continuation logs it and stops the search.
                 Task.Factory.StartNew(() =>
                 {
                     this.FindMultipleTags();
-                }, TaskCreationOptions.LongRunning);
+                }, TaskCreationOptions.LongRunning).ContinueWith(t =>
+                {
+                    Trace.WriteLine("[ERROR] TagsSearcher: " + t.Exception.GetBaseException().Message);
+                    this.StopSearch();
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch
             {
-                // Only a failure to start the task lands here; exceptions thrown later inside
-                // FindMultipleTags are not caught by this block.
+                // Only a failure to start the task lands here.
                 this.StopSearch();
             }
         }
@@ -345,7 +362,7 @@ namespace Shoozla.DataModel
             {
                 // Once the token is cancelled, ForEach stops starting songs and throws
                 // OperationCanceledException. Other exceptions from FindTags come out as an
-                // AggregateException, which this method does not catch.
+                // AggregateException, which this method leaves to the continuation set in Start.
                 Parallel.ForEach(this.Songs, _parallelSettings, (m) => this.FindTags(m));
                 RaiseSearchCompleted(Current);
             }

@@ -15,6 +15,8 @@ namespace ShoozlaWCFService
         private static SqlConnection _conn = null;
         private static SqlCommand _command = null;
         private static DBHelperInstance _instance = null;
+        // one lock for the shared connection and command, and for creating the instance
+        private static readonly object _syncRoot = new object();
 
 
         private DBHelperInstance()
@@ -38,11 +40,14 @@ namespace ShoozlaWCFService
 
         public static DBHelperInstance GetInstance()
         {
-            if (_instance == null)
+            lock (_syncRoot)
             {
-                _instance = new DBHelperInstance();
+                if (_instance == null)
+                {
+                    _instance = new DBHelperInstance();
+                }
+                return _instance;
             }
-            return _instance;
             
         }
 
@@ -52,7 +57,7 @@ namespace ShoozlaWCFService
                 {
                     DataSource = _dataSource,
                     InitialCatalog = _databaseName,
-                    Encrypt = false,
+                    Encrypt = true,
                     TrustServerCertificate = false,
                     UserID = _userName,
                     Password = _password
@@ -64,19 +69,14 @@ namespace ShoozlaWCFService
             SqlDataReader reader = null;
             try
             {
-                using (Mutex mux = new Mutex())
+                lock (_syncRoot)
                 {
-                    if (mux.WaitOne())
+                    if (_conn.State != System.Data.ConnectionState.Open)
                     {
-
-                        if (_conn.State != System.Data.ConnectionState.Open)
-                        {
-                            _conn.Open();
-                        }
-                        _command.CommandText = Query;
-                        reader = _command.ExecuteReader();
-                        mux.ReleaseMutex();
+                        _conn.Open();
                     }
+                    _command.CommandText = Query;
+                    reader = _command.ExecuteReader();
                 }
             }
             catch (Exception)
@@ -101,19 +101,14 @@ namespace ShoozlaWCFService
             int rows = -1;
             try
             {
-                using (Mutex mux = new Mutex())
+                lock (_syncRoot)
                 {
-                    if (mux.WaitOne())
+                    if (_conn.State != System.Data.ConnectionState.Open)
                     {
-
-                        if (_conn.State != System.Data.ConnectionState.Open)
-                        {
-                            _conn.Open();
-                        }
-                        _command.CommandText = query;
-                        rows = _command.ExecuteNonQuery();
-                        mux.ReleaseMutex();
+                        _conn.Open();
                     }
+                    _command.CommandText = query;
+                    rows = _command.ExecuteNonQuery();
                 }
             }
             catch (Exception)

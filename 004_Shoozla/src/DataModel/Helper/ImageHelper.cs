@@ -1,6 +1,7 @@
 namespace Shoozla.DataModel.Helper
 {
     using System;
+    using System.Diagnostics;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;
@@ -44,8 +45,9 @@ namespace Shoozla.DataModel.Helper
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Trace.WriteLine("[ERROR] ImageHelper: ImageToBitmapImage: " + e.Message);
                 return null;
             }            
         }

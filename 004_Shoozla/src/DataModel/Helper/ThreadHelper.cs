@@ -24,10 +24,11 @@ namespace Shoozla.DataModel.Helper
                 case ThreadingFactorEnum.Single:
                     string nameOfComputer = Environment.MachineName;
 
-                    ManagementObject myMachine =
-                        new ManagementObject("Win32_ComputerSystem.Name=\"" + nameOfComputer + "\"");
-
-                    return int.Parse(myMachine["NumberOfLogicalProcessors"].ToString());
+                    using (ManagementObject myMachine =
+                        new ManagementObject("Win32_ComputerSystem.Name=\"" + nameOfComputer + "\""))
+                    {
+                        return int.Parse(myMachine["NumberOfLogicalProcessors"].ToString());
+                    }
                 default:
                     return -1;
             }            
