@@ -133,13 +133,14 @@ namespace Shoozla
 			AppModel.LogEntry(DateTime.Now.ToLocalTime() + " | Shoozla started");
 			try
 			{
+				// with no add-in, FindCoverSearchersAddIn has told the user and shut down: neither mode starts
 				switch (CheckStartingMode())
 				{
-					case StartingMode.Visual:
+					case StartingMode.Visual when AppModel.CoverSearcher != null:
 						StartUI();
 						break;
 
-					case StartingMode.Background:
+					case StartingMode.Background when AppModel.CoverSearcher != null:
 						StartBackground();
 						break;
 						
@@ -176,14 +177,22 @@ namespace Shoozla
 				List<Type> coverSearcherClasses = new List<Type>();              
 				foreach (var filePath in assemblyList)
 				{
-                    Assembly devAssembly = Assembly.LoadFrom(filePath);
-                    foreach (Type t in devAssembly.GetExportedTypes())
+                    // a dll that does not load (a native one, say) is passed over
+                    try
                     {
-                        if (t.IsClass &&
-                            typeof(Shoozla.DataModel.CoverSearcher).IsAssignableFrom(t) && !t.IsAbstract)
-                        {                            
-                            coverSearcherClasses.Add(t);
+                        Assembly devAssembly = Assembly.LoadFrom(filePath);
+                        foreach (Type t in devAssembly.GetExportedTypes())
+                        {
+                            if (t.IsClass &&
+                                typeof(Shoozla.DataModel.CoverSearcher).IsAssignableFrom(t) && !t.IsAbstract)
+                            {                            
+                                coverSearcherClasses.Add(t);
+                            }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        AppModel.LogEntry("[EX] Not an add-in: " + filePath + " - " + ex.Message);
                     }
 				}
                 foreach (var c in coverSearcherClasses)

@@ -31,6 +31,7 @@ namespace Shoozla {
       if (AppModel.CoverSearcher.Initialize()) {
         AppModel.LogEntry("Connecting to the WEB....");
         _events = new List<ManualResetEvent>();
+        EventIndex = 0;
 
         foreach (FileInfo fi in folder.GetFiles("*.mp3", SearchOption.AllDirectories)) {
           AppModel.LogEntry("Read file: " + fi.Name);
@@ -90,19 +91,24 @@ namespace Shoozla {
           return;
         }
 
-        App.StatisticLogger.TotalFiles++;
+        lock (syncRoot) {
+          App.StatisticLogger.TotalFiles++;
+        }
 
         var coverThumbURL = AppModel.CoverSearcher.FindSingleCover(song);
         if (coverThumbURL != null) {
           WebRequest req = WebRequest.Create(coverThumbURL);
-          WebResponse resp = req.GetResponse();
-          Stream stream = resp.GetResponseStream();
+          using (WebResponse resp = req.GetResponse()) {
+            Stream stream = resp.GetResponseStream();
 
-          song.Cover = Image.FromStream(stream);
-          Boolean saved = processor.SaveID3Tag(song);
-          if (saved) {
-            AppModel.LogEntry("[SUCCESS] " + song + "  - Cover Saved");
-            App.StatisticLogger.AlbumFound++;
+            song.Cover = Image.FromStream(stream);
+            Boolean saved = processor.SaveID3Tag(song);
+            if (saved) {
+              AppModel.LogEntry("[SUCCESS] " + song + "  - Cover Saved");
+              lock (syncRoot) {
+                App.StatisticLogger.AlbumFound++;
+              }
+            }
           }
         }
       } catch (System.Exception e) {

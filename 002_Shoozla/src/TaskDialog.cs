@@ -33,9 +33,9 @@ namespace Shoozla
         None = 0,
         OK = 1,
         Cancel = 2,
-        Yes = 3,
-        No = 4,
-        Retry = 5,
-        Close = 6
+        Yes = 6,
+        No = 7,
+        Retry = 4,
+        Close = 8
     }
 }

@@ -22,6 +22,7 @@ namespace Shoozla.View
             DataContext = viewModel;
 
             viewModel.RequestClose += (s, e) => { Close(); };
+            Closed += (s, e) => { updateTimer.Dispose(); };
 
             System.Threading.TimerCallback updateUIMethodCallback = updateUIMethod;
             updateTimer = new System.Threading.Timer(updateUIMethodCallback, null, 0, 300);

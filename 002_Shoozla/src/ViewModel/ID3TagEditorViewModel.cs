@@ -205,19 +205,25 @@ namespace Shoozla.ViewModel
                     {
                         WebRequest request = WebRequest.Create(imageUrl);
 
-                        WebResponse response = request.GetResponse();
-                        Stream responseStream = response.GetResponseStream();
-                        System.Drawing.Image cover = System.Drawing.Image.FromStream(responseStream);
+                        System.Drawing.Image cover;
+                        using (WebResponse response = request.GetResponse())
+                        {
+                            // the cover keeps reading its stream: a copy outlives the response
+                            var responseStream = new MemoryStream();
+                            response.GetResponseStream().CopyTo(responseStream);
+                            responseStream.Position = 0;
+                            cover = System.Drawing.Image.FromStream(responseStream);
+                        }
 
                         Song.ImageUrl = imageUrl;
                         Song.Cover = cover;
-                    });
+                    }).Wait();
 
                     MahApps.Metro.Controls.MetroMessageBox.MetroShow("", "Artwork found", true, App.MainView, MahApps.Metro.Controls.MessageIcon.Information, false);
                 }
                 catch(Exception e)
                 {
-                    MessageBox.Show("Cover not found! cannot download the cover, error: " + e.Message, "Shoozla", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show("Cover not found! cannot download the cover, error: " + e.GetBaseException().Message, "Shoozla", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
             else
