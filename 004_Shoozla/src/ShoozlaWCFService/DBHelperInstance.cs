@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using Shoozla.DataModel.Helper;
 using System.Data.SqlClient;
 
