@@ -453,11 +453,11 @@ namespace Shoozla.DataModel
         private void AlbumCoverSearcherWorker(KeyValuePair<string, Uri> item)
         {
             Uri coverUri = item.Value;
-            var komposits = StringHelper.GetSeparatedNames(item.Key);
-            string displayName = komposits[0] + " (" + komposits[1] + ")";
+            var names = StringHelper.GetSeparatedNames(item.Key);
+            string displayName = names[0] + " (" + names[1] + ")";
             if (coverUri == null)
             {
-                coverUri = this.FindByAlbumName(komposits[0], komposits[1]);    // search
+                coverUri = this.FindByAlbumName(names[0], names[1]);    // search
             }
             else
             {
@@ -479,11 +479,11 @@ namespace Shoozla.DataModel
         private void SongCoverSearcherWorker(KeyValuePair<string, Uri> item)
         {
             Uri coverUri = item.Value;
-            var komposits = StringHelper.GetSeparatedNames(item.Key);
-            string displayName = komposits[0] + " - " + komposits[1];
+            var names = StringHelper.GetSeparatedNames(item.Key);
+            string displayName = names[0] + " - " + names[1];
             if (coverUri == null)
             {
-                coverUri = this.FindBySongTitle(komposits[0], komposits[1]);    // search
+                coverUri = this.FindBySongTitle(names[0], names[1]);    // search
             }
             else
             {

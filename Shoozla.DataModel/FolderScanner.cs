@@ -179,7 +179,7 @@ namespace Shoozla.DataModel
                                 parallelOptions.MaxDegreeOfParallelism = ThreadHelper.CalculateTreads(
                                     infos.Count(), ThreadingFactorEnum.Maximum);
 
-                                Parallel.ForEach(infos, parallelOptions, (f) => this.FileReader(f));                                    
+                                Parallel.ForEach(infos, parallelOptions, (f) => this.ReadFile(f));                                    
                             }
                         }
                         catch (OperationCanceledException)
@@ -217,10 +217,10 @@ namespace Shoozla.DataModel
         }
 
         /// <summary>
-        /// Files the reader.
+        /// Reads the file's tag and, when it has one, adds the song to the list.
         /// </summary>
         /// <param name="fi">The fi.</param>
-        private void FileReader(FileInfo fi)
+        private void ReadFile(FileInfo fi)
         { 
             Mp3File mp3 = this._mp3Processor.ReadID3Tag(fi, false);
             if (mp3 != null)

@@ -101,7 +101,7 @@ namespace Shoozla.DataModel
             try
             {
                 WebRequest request = WebRequest.Create(uri);
-                Image c2Custom_bmp;
+                Image image;
                 // The response is closed once read, or it keeps its connection and a third
                 // download from the same host waits for one; the image keeps its own copy.
                 using (WebResponse response = request.GetResponse())
@@ -109,7 +109,7 @@ namespace Shoozla.DataModel
                     var imageData = new MemoryStream();
                     response.GetResponseStream().CopyTo(imageData);
                     imageData.Position = 0;
-                    c2Custom_bmp = System.Drawing.Image.FromStream(imageData);
+                    image = System.Drawing.Image.FromStream(imageData);
                 }
                 Trace.WriteLine("[IMAGE] Download Image: " + uri);
 
@@ -117,11 +117,11 @@ namespace Shoozla.DataModel
                 {
                     foreach (var item in ImageDownloaded.GetInvocationList())
                     {
-                        item.DynamicInvoke(c2Custom_bmp);
+                        item.DynamicInvoke(image);
                     }
                 }
 
-                return new InternalThumbObject(displayName, c2Custom_bmp, method);
+                return new InternalThumbObject(displayName, image, method);
             }
             catch (Exception exc)
             {

@@ -27,11 +27,11 @@ namespace Shoozla.DataModel.Helper
 
             try
             {
-                using (var c2Custom_bmp = new Bitmap(im))
+                using (var imageCopy = new Bitmap(im))
                 {
                     using (var memStream = new MemoryStream())
                     {
-                        c2Custom_bmp.Save(memStream, im.RawFormat);
+                        imageCopy.Save(memStream, im.RawFormat);
 
                         var bitmap = new BitmapImage();
                         bitmap.BeginInit();

@@ -17,12 +17,12 @@ namespace Shoozla.DataModel.Helper
 
         public override void Write(string o)
         {
-            var line = Thread.CurrentThread.ManagedThreadId.ToString();
+            var threadId = Thread.CurrentThread.ManagedThreadId.ToString();
 
             DateTime now = DateTime.Now;
             var sb = new StringBuilder(now.ToLocalTime().ToString());
-            sb.Append("[" + line);
-            for (int i = line.Length; i <= 4; i++)
+            sb.Append("[" + threadId);
+            for (int i = threadId.Length; i <= 4; i++)
             {
                 sb.Append("-");
             }

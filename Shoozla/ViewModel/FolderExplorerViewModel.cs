@@ -360,17 +360,17 @@ namespace Shoozla.ViewModel
 
             foreach (TreeViewItem item in sourceItem.Items)
             {
-                DirectoryInfo dinner = item.Tag as DirectoryInfo;
+                DirectoryInfo childDirectory = item.Tag as DirectoryInfo;
 
-                if (dinner != null)
+                if (childDirectory != null)
                 {
                     // if we found the directory to expand we stop and select the node
-                    if (target.FullName == dinner.FullName)
+                    if (target.FullName == childDirectory.FullName)
                     {
                         TreeViewItemProps.SetIsChecked(item, true);
                         return;
                     }
-                    else if (target.FullName.StartsWith(dinner.FullName))
+                    else if (target.FullName.StartsWith(childDirectory.FullName))
                     {
                         item.IsExpanded = true;
                         ExpandUntil(target, item);
@@ -420,8 +420,8 @@ namespace Shoozla.ViewModel
                 {
                     // go inside and activate the checkbox 
                     TreeViewItem subitem = (TreeViewItem)item.Items[i];
-                    DirectoryInfo ii = (DirectoryInfo)subitem.Tag;
-                    directories.Add(ii);
+                    DirectoryInfo subDirectory = (DirectoryInfo)subitem.Tag;
+                    directories.Add(subDirectory);
 
                     TreeViewItemProps.SetIsChecked(subitem, IsChecked);
 

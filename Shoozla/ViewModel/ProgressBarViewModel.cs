@@ -29,14 +29,14 @@ namespace Shoozla.ViewModel
 			this._workQueue = new List<IProgressOperation>();
         }
 
-        RelayCommand _CmdStop;
+        RelayCommand _CmdCancel;
         public RelayCommand CmdCancel
         {
             get
             {
-                if (_CmdStop == null)
+                if (_CmdCancel == null)
                 {
-                    _CmdStop = new RelayCommand(param => { DoCmdCancel(); }, c =>
+                    _CmdCancel = new RelayCommand(param => { DoCmdCancel(); }, c =>
                     {
                         if (AppModel.IsAppWorking == true)
                         {
@@ -49,7 +49,7 @@ namespace Shoozla.ViewModel
                     });
                 }
 
-                return _CmdStop;
+                return _CmdCancel;
             }
         }
 
