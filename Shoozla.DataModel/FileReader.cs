@@ -81,7 +81,7 @@ namespace Shoozla.DataModel
         /// </summary>
         public void Start()
         {
-            var task = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {               
                 if (_files != null)
                 {

@@ -77,7 +77,7 @@ namespace Shoozla.DataModel
         /// </summary>
         public void Start()
         {
-            var task = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {                
 
                 if (Songs !=null)

@@ -63,8 +63,7 @@ namespace Shoozla
                     Version appVer = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
                     //compare the version based on the information returned by the service
-                    string xmlResult = statClient.GetLastVersion();
-                    Version onlineVer = new Version(xmlResult);
+                    Version onlineVer = new Version(statClient.GetLastVersion());
 
                     AppModel.LogEntry("Current version: " + appVer + " - Online version: " + onlineVer);
                     //compare the versions
@@ -72,8 +71,7 @@ namespace Shoozla
                     {
                         AppModel.LogEntry("Update required!");
                         //ask user to update
-                        System.Windows.Threading.Dispatcher dispatcher = App.Current.Dispatcher;
-                        dispatcher.BeginInvoke((System.Action)delegate
+                        App.Current.Dispatcher.BeginInvoke((System.Action)delegate
                         {
                             MessageBoxResult result = MetroMessageBox.MetroShow(
                                                                                 String.Empty,
@@ -84,8 +82,7 @@ namespace Shoozla
                                                                                 true);
                             if (result == MessageBoxResult.OK)
                             {
-                                Uri uriPath = statClient.GetLastVersionURI();
-                                AppModel.UpdateApplication(uriPath);
+                                AppModel.UpdateApplication(statClient.GetLastVersionURI());
                             }
                         });
                     }
@@ -265,10 +262,6 @@ namespace Shoozla
             // create main application window
 	        MainView = new MainView();
 			AppModel.Songs = new ObservableCollection<Mp3File>();            
-            
-            // check the binded value of the vm and use it
-            MainViewModel mvm = App.MainView.DataContext as MainViewModel;
-            App.MainView.DataContext = mvm;
 			
 			try
 			{

@@ -110,8 +110,7 @@ namespace Shoozla {
           return new List<Mp3File>();
         }
         if (AppModel.IsAppWorking == false) {
-          List<Mp3File> sSong = Songs.Where(m => m.IsSelected).ToList();
-          return sSong;
+          return Songs.Where(m => m.IsSelected).ToList();
         } else {
           return new List<Mp3File>();
         }
@@ -187,8 +186,7 @@ namespace Shoozla {
 
     public static void StartProgressBarInternal(List<IProgressOperation> op) {
       var pbar = new Shoozla.View.ProgressBarView();
-      var vml = (Shoozla.ViewModel.ProgressBarViewModel)pbar.DataContext;
-      vml.AddWork(op);
+      ((Shoozla.ViewModel.ProgressBarViewModel)pbar.DataContext).AddWork(op);
       pbar.ShowDialog();
     }
 
@@ -211,8 +209,7 @@ namespace Shoozla {
     }
 
     public static void ApplyFoundCoversToSongs() {
-      var s = Songs.Where(m => m.IsSelected);
-      foreach (var song in s) {
+      foreach (var song in Songs.Where(m => m.IsSelected)) {
         if (song.ImageUrl != null && AppModel.CoverImageCache.ContainsCover(song.ImageUrl.AbsoluteUri)) {
           var o = AppModel.CoverImageCache[song.ImageUrl.AbsoluteUri];
           if (o != null) {
@@ -271,7 +268,7 @@ namespace Shoozla {
         //enable cancel for software update
         Application.Current.Dispatcher.BeginInvoke((Action)(() =>
         {
-          var z = MahApps.Metro.Controls.MetroMessageBox.MetroNagShow(
+          MahApps.Metro.Controls.MetroMessageBox.MetroNagShow(
                                     String.Empty,
                                    "Download started! Please wait, Setup will start automatically! Click STOP to cancel the update", "STOP", App.MainView, MessageIcon.Error);
 

@@ -27,8 +27,7 @@ namespace Shoozla
         {
             this.InitializeComponent();
 
-            var dataInstance = new FolderListViewModel(App.MainView);
-            this.DataContext = dataInstance;
+            this.DataContext = new FolderListViewModel(App.MainView);
         }
 
         private void folderLV_SelectionChanged(object sender, SelectionChangedEventArgs e)

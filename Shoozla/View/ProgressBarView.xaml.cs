@@ -24,8 +24,7 @@ namespace Shoozla.View
             viewModel.RequestClose += (s, e) => { Close(); };
             Closed += (s, e) => { updateTimer.Dispose(); };
 
-            System.Threading.TimerCallback updateUIMethodCallback = updateUIMethod;
-            updateTimer = new System.Threading.Timer(updateUIMethodCallback, null, 0, 300);
+            updateTimer = new System.Threading.Timer(updateUIMethod, null, 0, 300);
         }
 
         private void updateUIMethod(object o)

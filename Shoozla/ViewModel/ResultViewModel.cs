@@ -291,12 +291,9 @@ namespace Shoozla.ViewModel
             FileInfo f = new FileInfo(fileName);
             using (StreamWriter sw = f.CreateText())
             {
-                foreach (var song in NotFoundMp3)
+                foreach (Mp3File song in NotFoundMp3)
                 {
-                    var sb = new StringBuilder();
-                    sb.AppendFormat("{0} - {1} ({2}) file: {3}", ((Mp3File)song).Artist, ((Mp3File)song).Title,
-                        ((Mp3File)song).AlbumName, ((Mp3File)song).FileName);
-                    sw.WriteLine(sb.ToString());
+                    sw.WriteLine("{0} - {1} ({2}) file: {3}", song.Artist, song.Title, song.AlbumName, song.FileName);
                 }
                 sw.Flush();
                 sw.Close();
