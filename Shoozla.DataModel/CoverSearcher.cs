@@ -320,13 +320,13 @@ namespace Shoozla.DataModel
             int totalArtistFound = this.ArtistUriCache.Count(v => v.Value != null);
             int totalSongFound = this.SongUriCache.Count(v => v.Value != null);
             int totalFiles = this.Songs.Count;
-            int tempFiles = this.Songs.Count(c => c.ImageUrl != null);
+            int filesMatched = this.Songs.Count(c => c.ImageUrl != null);
 
             this._stats.TotalSearchedFiles = totalFiles;
             this._stats.AlbumFound = totalAlbumFound;
             this._stats.ArtistFound = totalArtistFound;
             this._stats.SongFound = totalSongFound;
-            this._stats.FileMatched = tempFiles;
+            this._stats.FileMatched = filesMatched;
 
             Trace.WriteLine(string.Format("[INFO] Search Terminated"));
         }

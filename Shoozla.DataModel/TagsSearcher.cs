@@ -38,7 +38,7 @@ namespace Shoozla.DataModel
 
         /// <summary>
         /// Holds the list being searched so FindMultipleTags can hand its size to
-        /// FindaliseSearchOnCompleted.
+        /// FinalizeSearchOnCompleted.
         /// </summary>
         private List<Mp3File> _externalMp3List;
         /// <summary>
