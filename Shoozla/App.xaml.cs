@@ -18,7 +18,6 @@ using System.Threading;
 using MahApps.Metro.Controls;
 using Shoozla.Helpers;
 using Shoozla.DataModel;
-using Shoozla.ViewModel;
 using Shoozla.DataModel.Helper;
 using Shoozla.StatisticsService;
 

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using Shoozla.DataModel.Helper;
 using System.Windows.Documents;
 using System.Windows.Data;
-using System.Text;
 using System.Windows;
 using System.Diagnostics;
 using System.Net.Cache;
